@@ -19,7 +19,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
     /// <summary>
     /// Summary description for CarronadeUserClock.
     /// </summary>
-    internal class CarronadeUserClock : Agilent.CalTest.Modules.MxgSelfTest.MxgSelfTestBase
+    internal class CarronadeUserClock : MxgSelfTestBase
     {
         #region User clock storage variables
         /// <summary>

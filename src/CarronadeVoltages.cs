@@ -16,7 +16,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
     /// </summary>
 	[System.ComponentModel.DesignerCategory("Code")]
 	[CalTestAlgorithmAttribute(701, "BB Board Voltages Test", OperationTypeEnum.Characterization, OperationRecoverTypeEnum.None)]
-	internal class CarronadeVoltages : Agilent.CalTest.Modules.MxgSelfTest.MxgSelfTestBase
+	internal class CarronadeVoltages : MxgSelfTestBase
     {
         /// <summary>
         /// Designer constructor, used when the operation is hosted in a container.
