@@ -62,14 +62,10 @@ namespace Agilent.CalTest.ModuleCommon
         {
             Number = number;
             Name = name;
-            OperationType = operationType;
-            RecoverType = recoverType;
         }
 
         public Int32 Number { get; }
         public String Name { get; }
-        public OperationTypeEnum OperationType { get; }
-        public OperationRecoverTypeEnum RecoverType { get; }
     }
 
     /// <summary>
@@ -83,14 +79,12 @@ namespace Agilent.CalTest.ModuleCommon
             Datum = datum;
             Lower = lower;
             Upper = upper;
-            PauseEnabled = pauseEnabled;
         }
 
         public String Name { get; }
         public Double Datum { get; }
         public Double Lower { get; }
         public Double Upper { get; }
-        public Boolean PauseEnabled { get; }
         public Boolean RepeatCondition { get; set; }
         public Boolean RepeatTest { get; set; }
         public Boolean AbortFlag { get; set; }
