@@ -72,6 +72,7 @@ namespace MxgSelfTest.Tests
             Station station = new Station(new[] { "limit 0 Band = 1 2", "limit 0 Delta = 1 2",
                                                   "flag Interactive Debug = pAUSE", "flag StopOnFail = true" });
             LimitProbe probe = new LimitProbe(station);
+            Console.SetIn(new System.IO.StringReader(""));
             probe.Run();
             Assert.Equal(DiagnosticFlagsEnum.Pause, probe.InteractiveFlag);
             Assert.True(probe.StopOnFail);
