@@ -252,12 +252,12 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
             Dut.WriteDevice(":RAD:ARB:STAT OFF");
 
             //Restore runtime scale
-            string cmdStr = string.Format(":RAD:ARB:RSC {0,5:f2}", m_runtimeScale);
-            // The format writes two decimals, so for example 0.125 is sent as " 0.13".
+            string cmdStr = string.Format(CultureInfo.InvariantCulture, ":RAD:ARB:RSC {0:g}", m_runtimeScale);
+            // Written with a decimal point in full, so for example 0.125 is sent as "0.125".
             Dut.WriteDevice(cmdStr);
 
             //Restore arb rate
-            cmdStr = string.Format(":RAD:ARB:SCL:RATE {0:g}", m_arbClockRate);
+            cmdStr = string.Format(CultureInfo.InvariantCulture, ":RAD:ARB:SCL:RATE {0:g}", m_arbClockRate);
             // {0:g} gives the shortest round-trip form, for example 1E+08 for 100 MHz.
             Dut.WriteDevice(cmdStr);
 
@@ -527,7 +527,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
             // leaves Df and Nn at 0.
             if (Math.Abs(R) > Math.Abs((double)N))
             {
-                doubleToRational(R - N, M, out Df, out Nn);
+                doubleToRational(R - N, M, out Nn, out Df);
                 // Stored as the complement against 2^24.
                 Nn = M - Nn;
 

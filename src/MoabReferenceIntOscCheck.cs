@@ -225,9 +225,9 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 			LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Low, msg);
 
 			if (stat.Equals("Max"))
-				return Convert.ToDouble(fields[2]);
+				return Convert.ToDouble(fields[2], System.Globalization.CultureInfo.InvariantCulture);
 			else if (stat.Equals("Min"))
-				return Convert.ToDouble(fields[3]);
+				return Convert.ToDouble(fields[3], System.Globalization.CultureInfo.InvariantCulture);
 
 			// Returned for any stat other than "Max" or "Min".
 			return 0;

@@ -196,7 +196,7 @@ namespace MxgSelfTest.Tests
             Station station = new Station(UserClockStation("1024", "7"));
             Assert.Equal(PrimaryOutcome.Passed, Run<CarronadeUserClock>(station));
             Assert.Equal(UserClockPoints.Select(f => f / 1e6), Data(station));
-            Assert.Contains(":RAD:ARB:RSC  0.50", station.Instrument.Writes);
+            Assert.Contains(":RAD:ARB:RSC 0.5", station.Instrument.Writes);
             Assert.Contains(":RAD:ARB:SCL:RATE 80000000", station.Instrument.Writes);
             Assert.Contains(":RAD:ARB:STAT OFF", station.Instrument.Writes);
             Assert.DoesNotContain(":RAD:ARB:GEN:TEST:WAV", station.Instrument.Writes);

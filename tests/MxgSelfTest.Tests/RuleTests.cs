@@ -235,7 +235,7 @@ namespace MxgSelfTest.Tests
             Station station = new Station(JobTests.UserClockStation("-1", "0"));
             String output = Output(() => Run<CarronadeUserClock>(station));
             List<String> writes = station.Instrument.Writes;
-            Assert.Equal(new[] { "FELD55_CTC = 1", "FELD58_CLOCK = 1", "FELD53_MTC = 16777211", "FELD54_FTC = 3",
+            Assert.Equal(new[] { "FELD55_CTC = 1", "FELD58_CLOCK = 1", "FELD53_MTC = 16777213", "FELD54_FTC = 5",
                                  "FELD55_CTC = 1677721", "FELD56_RTC = 0", "FELD57_DTC = 0", "FELD58_CLOCK = 1",
                                  "FELD59_NOISE = 2696" }.Select(w => "BB: " + w),
                          writes.Where(w => w.StartsWith("BB: FELD5")).Skip(18).Take(9));
