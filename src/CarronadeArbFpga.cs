@@ -45,7 +45,6 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
         {
             initSelfTestUtils();
             Boolean repeatTest = false, repeatCondition = false, abortFlag = false;
-            Int32 operNum = this.OperationNumber;
 
             SelfTestUtils.saveLatches(latchList, latchValues);
 

@@ -57,8 +57,6 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
             bool pauseTest = false;
             bool abortTest = false;
 
-            int OperationNumber = this.OperationNumber;
-
             //Save latches for later recover
             SelfTestUtils.saveLatches(latchList, latchValues);
 

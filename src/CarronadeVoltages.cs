@@ -45,8 +45,6 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 			bool pauseTest = false;
 			bool abortTest = false;
 
-			int OperationNumber = this.OperationNumber;
-
 			PrimaryOutcome outcome;
             do
             {

@@ -75,8 +75,6 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
             bool abortTest = false;
             bool reloadFpgaImages = false;
 
-            int OperationNumber = this.OperationNumber;
-
             //Save latches for later recover
             SelfTestUtils.saveLatches(latchList, latchValues);
             // The ARB and FX latches each have their own save and recall, and both are restored at

@@ -54,7 +54,6 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 			bool paused = false;
 			bool exitAppSelection = false;
 			int origIntEnable;
-			int opNum = this.OperationNumber;
 			string operationString;
 			double refNf_avg;
 			double refOscTuneDacAt32768 = 0;

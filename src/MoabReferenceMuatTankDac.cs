@@ -47,7 +47,6 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 			bool allDone = false;
 			bool paused = false;
 			bool exitAppSelection = false;
-			int opNum = this.OperationNumber;
 			int origIntEnable;
 			SelfTestUtils.saveLatches(latchList, latchValues);
 			string operationString;

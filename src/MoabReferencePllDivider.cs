@@ -47,7 +47,6 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 			bool allDone = false;
 			bool paused = false;
 			bool exitAppSelection = false;
-			int opNum = this.OperationNumber;
 			int origIntEnable;
 			// Latches are saved before getRefNf, so the N.f recorded afterwards reflects the state
 			// left in place before the test.

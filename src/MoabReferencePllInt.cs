@@ -50,7 +50,6 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 			bool paused = false;
 			bool exitAppSelection = false;
 			string msg;
-			int opNum = this.OperationNumber;
 			int origIntEnable;
 			SelfTestUtils.saveLatches(latchList, latchValues);
 

@@ -51,7 +51,6 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 		{
 			initSelfTestUtils();
 			bool redoMeas = false, redoMeasSet = false, verboseReport = false;
-			int savedOperationNumber = this.OperationNumber;
 				
 			// The latches are saved once, before the repeat loop, and recalled only after it ends,
 			// so a repeated pass never overwrites the saved originals.
@@ -246,7 +245,6 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 		{
 			initSelfTestUtils();
 			bool redoMeas = false, redoMeasSet = false, verboseReport = false;
-			int savedOperationNumber = this.OperationNumber;
 				
 			SelfTestUtils.saveLatches(latchList, latchValues);
 
@@ -435,7 +433,6 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 		{
 			initSelfTestUtils();
 			bool redoMeas = false, redoMeasSet = false, verboseReport = false;
-			int savedOperationNumber = this.OperationNumber;
 			string strDesc;
 			double levelResult = 0.0;
 				
@@ -610,7 +607,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 		{
 			initSelfTestUtils();
 			bool redoMeas = false, redoMeasSet = false, verboseReport = false;
-			int savedIntEnable, savedOperationNumber = this.OperationNumber;
+			int savedIntEnable;
 				
 			SelfTestUtils.saveLatches(latchList, latchValues);
 

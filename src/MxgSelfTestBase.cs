@@ -43,8 +43,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
                                                                      true);
             if (attributes.Length > 0)
             {
-                CalTestAlgorithmAttribute attr = (CalTestAlgorithmAttribute)attributes[0];
-                mCalTestAttribute = attr;
+                mCalTestAttribute = (CalTestAlgorithmAttribute)attributes[0];
             }
         }
 
@@ -262,8 +261,6 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
             out Boolean abortFlag)
         {
             Double lower, upper;
-            String operName = this.OperationName;
-            Int32 operNumber = this.OperationNumber;
             Dictionary<string, object> conditions = new Dictionary<string, object>();
             conditions.Add(conditionName, limIndex);
             MxgDatapointService.GetLimits(this, conditions, out lower, out upper);
@@ -276,8 +273,6 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
             out Boolean testRepeat, out Boolean abortFlag)
         {
             Double nominal, deltaLimit, tempLower, tempUpper;
-            String operName = this.OperationName;
-            Int32 operNumber = this.OperationNumber;
             Dictionary<string, object> conditions = new Dictionary<string, object>();
             conditions.Add(conditionName, limIndex);
             MxgDatapointService.GetLimits(this, conditions, out nominal, out deltaLimit);
