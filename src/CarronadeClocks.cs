@@ -137,8 +137,8 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
             {
                 // Setting then clearing bit 4 (0x0010) pulses the counter control; 0xFFEF also
                 // clears bits above 15. The 10 ms wait comes before the counter is read.
-                Dut.WriteLatch("BB: ARB_HG2_ALIGN_CONTROL", (Double)(temp2 | 0x0010));
-                Dut.WriteLatch("BB: ARB_HG2_ALIGN_CONTROL", (Double)(temp2 & 0xFFEF));
+                Dut.WriteLatch("BB: ARB_HG2_ALIGN_CONTROL", temp2 | 0x0010);
+                Dut.WriteLatch("BB: ARB_HG2_ALIGN_CONTROL", temp2 & 0xFFEF);
                 MiscUtils.sleep(10);
                 Double read = Dut.ReadLatch(counterName);
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.DebugDrivers,
@@ -146,7 +146,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
                 temp += read;
             }
             // Restores the value the control latch had on entry once all samples are taken.
-            Dut.WriteLatch("BB: ARB_HG2_ALIGN_CONTROL", (Double)temp2);
+            Dut.WriteLatch("BB: ARB_HG2_ALIGN_CONTROL", temp2);
             return temp / numSamples;
         }
     }

@@ -96,7 +96,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
                             do
                             {
 
-                                itemString = string.Format("User Clock at {0:g} MHz", (double)testPhases[testPointIndex] / 1000000);
+                                itemString = string.Format("User Clock at {0:g} MHz", testPhases[testPointIndex] / 1000000);
                                 // Returned in MHz, so limits for these indices are in MHz. For
                                 // example, 1.999e6 Hz gives about 1.999.
                                 outcomeData = testUserClock(testPhases[testPointIndex]);
@@ -486,13 +486,13 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
             Dut.WriteLatch("BB: FELD58_CLOCK", 0x001);
 
             //FELD53 = MTC
-            Dut.WriteLatch("BB: FELD53_MTC", (double)MTC);
+            Dut.WriteLatch("BB: FELD53_MTC", MTC);
 
             //FELD54 = FTC
-            Dut.WriteLatch("BB: FELD54_FTC", (double)FTC);
+            Dut.WriteLatch("BB: FELD54_FTC", FTC);
 
             //FELD55 proper = ~FTC(+1) captures the next smallest normalized interval (smallest 24 bit remainder)
-            Dut.WriteLatch("BB: FELD55_CTC", (double)FELD55);
+            Dut.WriteLatch("BB: FELD55_CTC", FELD55);
 
             //set other GOX outputs to zero.
             Dut.WriteLatch("BB: FELD56_RTC", 0x000);
@@ -501,7 +501,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
             Dut.WriteLatch("BB: FELD57_DTC", 0x000);
 
             //write rate multiplier
-            Dut.WriteLatch("BB: FELD58_CLOCK", (double)rateMult);
+            Dut.WriteLatch("BB: FELD58_CLOCK", rateMult);
 
             //write noise generator at fixed value
             Dut.WriteLatch("BB: FELD59_NOISE", 0xA88);
@@ -598,7 +598,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
                     break;
                 // Candidate denominator from the next convergent. It is kept as a double so that
                 // exceeding dmax is caught before any uint conversion.
-                range = (double)(intm2 + int2 * intden);
+                range = intm2 + int2 * intden;
                 if (range > dmax)
                 {
                     /* scale up by largest possible integer */

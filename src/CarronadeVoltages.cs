@@ -108,7 +108,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
                         {
                             // Averaged ABUS reading of the named latch. The arguments after the
                             // name are passed unchanged to the driver.
-                            outputResult = ((Agilent.Etms.MeasurementDrivers.Interfaces.ISourceAdjustment)mDut).ReadAbus(voltagesToTest[i], 128, 20.0, 1.0);
+                            outputResult = mDut.ReadAbus(voltagesToTest[i], 128, 20.0, 1.0);
                             // Perform comparison of limits.  If any step fails, the whole procedure fails
                             if (!compareDatumToLimits(i, outputResult, sourceDesc[i]))
                                 outcome = PrimaryOutcome.Failed;

@@ -70,7 +70,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 				redoMeas = false;
 				
 				// Set to 0 and leave it so other tests are not affected.
-				((ISourceAdjustment)Dut).WriteLatch("RF: LFOUT_CAL_SCALE", 0.0);
+				Dut.WriteLatch("RF: LFOUT_CAL_SCALE", 0.0);
 
 				// The index selects both the limit row and the result slot, so the five steps must
 				// stay in this order: 0, 1/2 +MAX, +MAX, 1/2 -MAX, -MAX.
@@ -83,11 +83,11 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 					{
 						strDesc = "LF Out at 0";
 
-						((ISourceAdjustment)Dut).WriteLatch("RF: LFOUT_CAL_OFFSET", 0.0);
+						Dut.WriteLatch("RF: LFOUT_CAL_OFFSET", 0.0);
 						// The 100 ms wait lets the output settle after the offset change before
 						// the Abus reading is taken.
 						MiscUtils.sleep(100);
-						levelResult = ((ISourceAdjustment)Dut).ReadAbus
+						levelResult = Dut.ReadAbus
 							("RF: LFOUT", 1024, 20, 10);
 
 						if (!compareDatumToLimits(index, levelResult, strDesc))
@@ -111,9 +111,9 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 					{
 						strDesc = "LF Out at 1/2 +MAX";
 
-						((ISourceAdjustment)Dut).WriteLatch("RF: LFOUT_CAL_OFFSET", 0x4000);
+						Dut.WriteLatch("RF: LFOUT_CAL_OFFSET", 0x4000);
 						MiscUtils.sleep(100);
-						levelResult = ((ISourceAdjustment)Dut).ReadAbus
+						levelResult = Dut.ReadAbus
 							("RF: LFOUT", 1024, 20, 10);
 
 						if (!compareDatumToLimits(index, levelResult, strDesc))
@@ -133,9 +133,9 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 					{
 						strDesc = "LF Out at +MAX";
 
-						((ISourceAdjustment)Dut).WriteLatch("RF: LFOUT_CAL_OFFSET", 0x7FFF);
+						Dut.WriteLatch("RF: LFOUT_CAL_OFFSET", 0x7FFF);
 						MiscUtils.sleep(100);
-						levelResult = ((ISourceAdjustment)Dut).ReadAbus
+						levelResult = Dut.ReadAbus
 							("RF: LFOUT", 1024, 20, 10);
 
 						if (!compareDatumToLimits(index, levelResult, strDesc))
@@ -155,9 +155,9 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 					{
 						strDesc = "LF Out at 1/2 -MAX";
 
-						((ISourceAdjustment)Dut).WriteLatch("RF: LFOUT_CAL_OFFSET", 0xc000);
+						Dut.WriteLatch("RF: LFOUT_CAL_OFFSET", 0xc000);
 						MiscUtils.sleep(100);
-						levelResult = ((ISourceAdjustment)Dut).ReadAbus
+						levelResult = Dut.ReadAbus
 							("RF: LFOUT", 1024, 20, 10);
 
 						if (!compareDatumToLimits(index, levelResult, strDesc))
@@ -177,9 +177,9 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 					{
 						strDesc = "LF Out at -MAX";
 
-						((ISourceAdjustment)Dut).WriteLatch("RF: LFOUT_CAL_OFFSET", 0x8000);
+						Dut.WriteLatch("RF: LFOUT_CAL_OFFSET", 0x8000);
 						MiscUtils.sleep(100);
-						levelResult = ((ISourceAdjustment)Dut).ReadAbus
+						levelResult = Dut.ReadAbus
 							("RF: LFOUT", 1024, 20, 10);
 
 						if (!compareDatumToLimits(index, levelResult, strDesc))
@@ -280,7 +280,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 			}
 
 			// Do not have HB on F models, first 6 reads still valid
-			if (!((ISourceAdjustment)Dut).OptionPresent("506"))
+			if (!Dut.OptionPresent("506"))
 			{
 				testList = new string[]
 				{
@@ -337,7 +337,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 				redoMeas = false;
 				
 				// Set pulse mod off so we can read correctly
-				((ISourceAdjustment)Dut).WriteLatch("RF: RF_PULSE_MOD_MUX", 0);
+				Dut.WriteLatch("RF: RF_PULSE_MOD_MUX", 0);
 
 				// The loop index is also the limit row, so the limit table must follow the order
 				// of testList.
@@ -347,7 +347,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 					{
 						do
 						{
-							levelResult = ((ISourceAdjustment)Dut).ReadAbus
+							levelResult = Dut.ReadAbus
 								(latches[index], 128, 20, 1) /* 1ms filter at fastest rate */;
 
 							if (!compareDatumToLimits(index, levelResult, testList[index]))
@@ -441,7 +441,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 			PrimaryOutcome testResult;
 			// The user's frequency is saved before initTest changes it to 1 GHz, and written back
 			// after all passes, before the latches are recalled.
-			double userFrequency_MHz = ((ISourceAdjustment)Dut).Frequency_MHz;
+			double userFrequency_MHz = Dut.Frequency_MHz;
 			
 			do
 			{
@@ -465,9 +465,9 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 					{
 						strDesc = "Pulse Disabled"; 
 
-						((ISourceAdjustment)Dut).WriteLatch("RF: RF_PULSE_MOD_MUX", 1);
+						Dut.WriteLatch("RF: RF_PULSE_MOD_MUX", 1);
 						MiscUtils.sleep(250);
-						levelResult = ((ISourceAdjustment)Dut).ReadAbus
+						levelResult = Dut.ReadAbus
 							("RF: ALC_DET", 256, 20, 10);
 
 						if (!compareDatumToLimits(index, levelResult, strDesc))
@@ -492,9 +492,9 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 					{
 						strDesc = "Pulse Enabled"; 
 
-						((ISourceAdjustment)Dut).WriteLatch("RF: RF_PULSE_MOD_MUX", 0);
+						Dut.WriteLatch("RF: RF_PULSE_MOD_MUX", 0);
 						MiscUtils.sleep(500);
-						levelResult = ((ISourceAdjustment)Dut).ReadAbus
+						levelResult = Dut.ReadAbus
 							("RF: ALC_DET", 256, 20, 10);
 
 						if (!compareDatumToLimits(index, levelResult, strDesc))
@@ -518,7 +518,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 			}
 			while (redoMeas);
 				
-			((ISourceAdjustment)Dut).Frequency_MHz = userFrequency_MHz;
+			Dut.Frequency_MHz = userFrequency_MHz;
 			SelfTestUtils.recallLatches(latchList, latchValues);
 			
 			return testResult;
@@ -530,29 +530,29 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 		private void initTest()
 		{
 			// Set frequency to 1 GHz.
-			((ISourceAdjustment) Dut).Frequency_MHz = 1000;
+			Dut.Frequency_MHz = 1000;
 
 			SelfTestUtils.initOutput();
 
 			// Microwave Board
 			if (Dut.IsuWave)
 			{
-				((ISourceAdjustment)Dut).WriteLatch("MW: ALC_LVL_DAC", 48000);
-				((ISourceAdjustment)Dut).WriteLatch("MW: ALC_OPEN_LOOP_H", 1);
-				((ISourceAdjustment)Dut).WriteLatch("MW: ALC_RF_OFF_L", 1);
+				Dut.WriteLatch("MW: ALC_LVL_DAC", 48000);
+				Dut.WriteLatch("MW: ALC_OPEN_LOOP_H", 1);
+				Dut.WriteLatch("MW: ALC_RF_OFF_L", 1);
 			}
 			else	// RF Board
 			{
-				((ISourceAdjustment)Dut).WriteLatch("RF: ALC_REF_DAC", 48000);
-				((ISourceAdjustment)Dut).WriteLatch("RF: ALC_OPEN_LOOP_H", 1);
-				((ISourceAdjustment)Dut).WriteLatch("RF: ALC_RF_OFF_L", 1);
-				((ISourceAdjustment)Dut).WriteLatch("RF: ALC_DET_BW_SEL", 1);
+				Dut.WriteLatch("RF: ALC_REF_DAC", 48000);
+				Dut.WriteLatch("RF: ALC_OPEN_LOOP_H", 1);
+				Dut.WriteLatch("RF: ALC_RF_OFF_L", 1);
+				Dut.WriteLatch("RF: ALC_DET_BW_SEL", 1);
 			}
 			
-			((ISourceAdjustment)Dut).WriteLatch("RF: ALC_DET_BW_SEL", 7);
-			((ISourceAdjustment)Dut).WriteLatch("RF: ALC_MOD_GAIN_DAC", 1550);
+			Dut.WriteLatch("RF: ALC_DET_BW_SEL", 7);
+			Dut.WriteLatch("RF: ALC_MOD_GAIN_DAC", 1550);
 
-			((ISourceAdjustment)Dut).WriteLatch("RF: BURST_PULSE_MUX", 1);
+			Dut.WriteLatch("RF: BURST_PULSE_MUX", 1);
 
 			int savLoopIntVal;
 			double savLoopIntFreq;
@@ -629,14 +629,14 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 				redoMeas = false;
 
 				// Make sure we don't read all at once
-				savedIntEnable = (int)((ISourceAdjustment)Dut).ReadLatch("RF: INT_ENABLE");
-				((ISourceAdjustment)Dut).WriteLatch("RF: INT_ENABLE", (double)(savedIntEnable & 871));
+				savedIntEnable = (int)Dut.ReadLatch("RF: INT_ENABLE");
+				Dut.WriteLatch("RF: INT_ENABLE", savedIntEnable & 871);
 
 				// Do an init to make sure NFloor is valid and set what we need
 				SelfTestUtils.initReference();
 
 				// Measure box temperature to normalize 500 MHz measurement
-				double localTemp = ((ISourceAdjustment)Dut).ReadAbus("RF: ALC_TC", 128, 20, 1) * 100.0;
+				double localTemp = Dut.ReadAbus("RF: ALC_TC", 128, 20, 1) * 100.0;
 
 				refInfo = "Measured box temperature is " + localTemp + " C.";
 				Agilent.Apa.MfgTools.MfgUtils.LoggingUtils.WriteTextBasedOnVerbosity(Agilent.Apa.MfgTools.MfgUtils.LogVerbosityEnum.Moderate, refInfo);
@@ -651,7 +651,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						strDesc = "500 MHz Detector";
 
 						// Even without doing any correction, at 38.6 it is within 5 mV of 1 GHz measurement.
-						levelResult = ((ISourceAdjustment)Dut).ReadAbus("RF: 500MHZ_DET", 128, 20, 1)
+						levelResult = Dut.ReadAbus("RF: 500MHZ_DET", 128, 20, 1)
 							+ (localTemp - 38.6) * 0.005 / 55;
 
 						if (!compareDatumToLimits(index, levelResult, strDesc))
@@ -672,7 +672,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 					{
 						strDesc = "1 GHz Detector";
 
-						levelResult = ((ISourceAdjustment)Dut).ReadAbus("RF: 1GHZ_DET", 128, 20, 1);
+						levelResult = Dut.ReadAbus("RF: 1GHZ_DET", 128, 20, 1);
 
 						if (!compareDatumToLimits(index, levelResult, strDesc))
 							testResult = PrimaryOutcome.Fail;
@@ -688,7 +688,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 					testResult = PrimaryOutcome.UserAborted;
 
 				// Be nice to the instrument, put these back the way we found them.
-				((ISourceAdjustment)Dut).WriteLatch("RF: INT_ENABLE", savedIntEnable);
+				Dut.WriteLatch("RF: INT_ENABLE", savedIntEnable);
 				
 				// Ensure that there are no outstanding errors in the instrument
 				MxgCalUtils.checkInstErrors(Dut);
