@@ -50,12 +50,12 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
         override public PrimaryOutcome UserRun (object[] passParameters) 
 		{
 			initSelfTestUtils();
-			bool allDone = false;
+			bool repeatTest = false;
 			bool paused = false;
 			bool exitAppSelection = false;
 			int origIntEnable;
 			string operationString;
-			double refNf_avg;
+			double refNfSave;
 			double refOscTuneDacAt32768 = 0;
 			double refOscTuneDacAtMinus32768 = 0;
 			double value;
@@ -75,7 +75,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 			 * measurement varies.  So the number used for each limit calculation is the
 			 * variation in MUAT_TUNE_VOLT from some nominal REF_INT_REF_OSC_TUNE_DAC.
 			 */
-			refNf_avg = SelfTestUtils.getRefNf();
+			refNfSave = SelfTestUtils.getRefNf();
 
 			PrimaryOutcome testOutcome;
 			do
@@ -89,7 +89,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 
 				testOutcome = PrimaryOutcome.Pass;		// default test result.
 
-				allDone = false;
+				repeatTest = false;
 
 				//allow test to execute with interrupts from the PLLs
 				origIntEnable = (int)Dut.ReadLatch ("RF: INT_ENABLE");
@@ -120,7 +120,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 				// pretune differences cancel out.
 				value = intOscCheck(refOscDac);
 				int curTestNum = 0;
-				if (!allDone && !this.AbortRequested)
+				if (!repeatTest && !this.AbortRequested)
 				{
 					do
 					{
@@ -130,12 +130,12 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						refOscTuneDacAtMinus32768 = intOscCheck(refOscDacMin) - value;
 						if (!compareDatumToLimits(curTestNum, refOscTuneDacAtMinus32768, operationString))
 						{ testOutcome = PrimaryOutcome.Fail; }
-						checkFlagsAndPause(curTestNum, refOscTuneDacAtMinus32768, operationString, out paused, out allDone, out exitAppSelection);
+						checkFlagsAndPause(curTestNum, refOscTuneDacAtMinus32768, operationString, out paused, out repeatTest, out exitAppSelection);
 					}   while (paused);
 					addTestResult(curTestNum, refOscTuneDacAtMinus32768, operationString);
 				}       // end of limit testing (Low)
 				curTestNum = 1;
-				if (!allDone && !this.AbortRequested)
+				if (!repeatTest && !this.AbortRequested)
 				{
 					do 
 					{
@@ -143,12 +143,12 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						refOscTuneDacAt32768 = intOscCheck(refOscDacMax) - value;
 						if (!compareDatumToLimits(curTestNum, refOscTuneDacAt32768, operationString))
 						{ testOutcome = PrimaryOutcome.Fail; }
-						checkFlagsAndPause(curTestNum, refOscTuneDacAt32768, operationString, out paused, out allDone, out exitAppSelection);
+						checkFlagsAndPause(curTestNum, refOscTuneDacAt32768, operationString, out paused, out repeatTest, out exitAppSelection);
 					}   while (paused);
 					addTestResult(curTestNum, refOscTuneDacAt32768, operationString);
 				}       // end of limit testing (High)	
 				curTestNum = 2;
-				if (!allDone && !this.AbortRequested)
+				if (!repeatTest && !this.AbortRequested)
 				{
 					do 
 					{
@@ -158,7 +158,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						value = refOscTuneDacAt32768 - refOscTuneDacAtMinus32768;
 						if (!compareDatumToLimits(curTestNum, value, operationString))
 						{ testOutcome = PrimaryOutcome.Fail; }
-						checkFlagsAndPause(curTestNum, value, operationString, out paused, out allDone, out exitAppSelection);
+						checkFlagsAndPause(curTestNum, value, operationString, out paused, out repeatTest, out exitAppSelection);
 					}   while (paused);
 					addTestResult(curTestNum, value, operationString);
 				}       // end of limit testing (delta)	
@@ -171,10 +171,10 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 
 				//useful logging routine that writes a statement of Pass, Fail, Marginal or Aborted to the log file.
 				MxgCalUtils.writeLogfileFooter(this, testOutcome);
-			} while (allDone);
+			} while (repeatTest);
 
 			//recover the default setNf if necessary
-			SelfTestUtils.setRefNf(refNf_avg);
+			SelfTestUtils.setRefNf(refNfSave);
 
 			SelfTestUtils.recallLatches(latchList, latchValues);
 			return testOutcome;

@@ -44,7 +44,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
         override public PrimaryOutcome UserRun (object[] passParameters) 
 		{
 			initSelfTestUtils();
-			bool allDone = false;
+			bool repeatTest = false;
 			bool paused = false;
 			bool exitAppSelection = false;
 			int origIntEnable;
@@ -53,13 +53,13 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 			double value;
 			int curTestNum;
 			string msg;
-			double refNf_avg;
+			double refNfSave;
 			double temp;
 					
 			//save latches in the list so we can recover them during our tests
 			//latchValues gets written
 
-			refNf_avg = SelfTestUtils.getRefNf();
+			refNfSave = SelfTestUtils.getRefNf();
 
 			PrimaryOutcome testOutcome;
 			do
@@ -73,7 +73,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 
 				testOutcome = PrimaryOutcome.Pass;		// default test result.
 
-				allDone = false;
+				repeatTest = false;
 
 				//allow test to execute with interrupts from the PLLs
 				origIntEnable = (int)Dut.ReadLatch ("RF: INT_ENABLE");
@@ -87,7 +87,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 				msg = "\nBox temp is " + temp + " C.";
 				LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Low, msg);
 				curTestNum = 0;
-				if (!allDone && !this.AbortRequested)
+				if (!repeatTest && !this.AbortRequested)
 				{
 					do 
 					{
@@ -97,12 +97,12 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						value = Dut.ReadLatch ("RF: REF_MUAT_TANK_DAC");
 						if (!compareDatumToLimits(curTestNum, value, operationString))
 						{ testOutcome = PrimaryOutcome.Fail; }
-						checkFlagsAndPause(curTestNum, value, operationString, out paused, out allDone, out exitAppSelection);
+						checkFlagsAndPause(curTestNum, value, operationString, out paused, out repeatTest, out exitAppSelection);
 					}   while (paused);
 					addTestResult(curTestNum, value, operationString);
 				}       // end of limit testing (Tank DAC)	
 				curTestNum = 1;
-				if (!allDone && !this.AbortRequested)
+				if (!repeatTest && !this.AbortRequested)
 				{
 					do 
 					{
@@ -112,7 +112,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						value = Dut.ReadAbus ("RF: 100MHZ_DET", 128, 20, 1) + (temp - 38.3) * 0.022/55;
 						if (!compareDatumToLimits(curTestNum, value, operationString))
 						{ testOutcome = PrimaryOutcome.Fail; }
-						checkFlagsAndPause(curTestNum, value, operationString, out paused, out allDone, out exitAppSelection);
+						checkFlagsAndPause(curTestNum, value, operationString, out paused, out repeatTest, out exitAppSelection);
 					}   while (paused);
 					addTestResult(curTestNum, value, operationString);
 				}       // end of limit testing (Detector)	
@@ -126,9 +126,9 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 
 				//useful logging routine that writes a statement of Pass, Fail, Marginal or Aborted to the log file.
 				MxgCalUtils.writeLogfileFooter(this, testOutcome);
-			} while (allDone);
+			} while (repeatTest);
 			//recover the default setNf if necessary
-			SelfTestUtils.setRefNf(refNf_avg);
+			SelfTestUtils.setRefNf(refNfSave);
 			SelfTestUtils.recallLatches(latchList, latchValues);
 			return testOutcome;
 		}	// end of UserRun

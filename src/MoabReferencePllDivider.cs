@@ -44,7 +44,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
         override public PrimaryOutcome UserRun (object[] passParameters) 
 		{
 			initSelfTestUtils();
-			bool allDone = false;
+			bool repeatTest = false;
 			bool paused = false;
 			bool exitAppSelection = false;
 			int origIntEnable;
@@ -55,7 +55,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 			int refOscTuneDac;
 			int curTestNum;
 
-			double refNf_avg;
+			double refNfSave;
 
 			/* the previous versions of the CF test only measured MUAT_TUNE_VOLT one time
 			 * and compared it to various calculated limits.  However, the MUAT_TUNE_VOLT may
@@ -64,7 +64,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 			 * measurement varies.  So the number used for each limit calculation is the
 			 * variation in MUAT_TUNE_VOLT from some nominal REF_INT_REF_OSC_TUNE_DAC.
 			 */
-			refNf_avg = SelfTestUtils.getRefNf();
+			refNfSave = SelfTestUtils.getRefNf();
 			//save latches in the list so we can recover them during our tests
 			//latchValues gets written
 
@@ -80,7 +80,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 
 				testOutcome = PrimaryOutcome.Pass;		// default test result.
 
-				allDone = false;
+				repeatTest = false;
 
 				//allow test to execute with interrupts from the PLLs
 				origIntEnable = (int)Dut.ReadLatch ("RF: INT_ENABLE");
@@ -112,7 +112,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 				// shared offset cancels.
 				centerMeas = measureTuneVolt(centerNf);
 				curTestNum = 0;
-				if (!allDone && !this.AbortRequested)
+				if (!repeatTest && !this.AbortRequested)
 				{
 					do 
 					{
@@ -121,12 +121,12 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 
 						if (!compareDatumToLimits(curTestNum, measValue, operationString))
 						{ testOutcome = PrimaryOutcome.Fail; }
-						checkFlagsAndPause(curTestNum, measValue, operationString, out paused, out allDone, out exitAppSelection);
+						checkFlagsAndPause(curTestNum, measValue, operationString, out paused, out repeatTest, out exitAppSelection);
 					}   while (paused);
 					addTestResult(curTestNum, measValue, operationString);
 				}       // end of limit testing (Low)
 				curTestNum = 1;
-				if (!allDone && !this.AbortRequested)
+				if (!repeatTest && !this.AbortRequested)
 				{
 					do 
 					{
@@ -134,7 +134,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						measValue = measureTuneVolt(centerNf + nfVariation) - centerMeas;
 						if (!compareDatumToLimits(curTestNum, measValue, operationString))
 						{ testOutcome = PrimaryOutcome.Fail; }
-						checkFlagsAndPause(curTestNum, measValue, operationString, out paused, out allDone, out exitAppSelection);
+						checkFlagsAndPause(curTestNum, measValue, operationString, out paused, out repeatTest, out exitAppSelection);
 					}   while (paused);
 					addTestResult(curTestNum, measValue, operationString);
 				}       // end of limit testing (High)	
@@ -150,9 +150,9 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 
 				//useful logging routine that writes a statement of Pass, Fail, Marginal or Aborted to the log file.
 				MxgCalUtils.writeLogfileFooter(this, testOutcome);
-			} while (allDone);
+			} while (repeatTest);
 
-			SelfTestUtils.setRefNf(refNf_avg);
+			SelfTestUtils.setRefNf(refNfSave);
 			SelfTestUtils.recallLatches(latchList, latchValues);
 			return testOutcome;
 		}	// end of UserRun

@@ -46,7 +46,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
         override public PrimaryOutcome UserRun (object[] passParameters) 
 		{
 			initSelfTestUtils();
-			bool allDone = false;
+			bool repeatTest = false;
 			bool paused = false;
 			bool exitAppSelection = false;
 			string msg;
@@ -68,10 +68,10 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 			
 			int curTestNum;
 
-			double refNf_avg;
+			double refNfSave;
 
 
-			refNf_avg = SelfTestUtils.getRefNf();
+			refNfSave = SelfTestUtils.getRefNf();
 
 			/* the previous versions of the CF test only measured MUAT_TUNE_VOLT one time
 			 * and compared it to various calculated limits.  However, the MUAT_TUNE_VOLT may
@@ -95,7 +95,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 
 				testOutcome = PrimaryOutcome.Pass;		// default test result.
 
-				allDone = false;
+				repeatTest = false;
 
 				//allow test to execute with interrupts from the PLLs
 				origIntEnable = (int)Dut.ReadLatch ("RF: INT_ENABLE");
@@ -118,7 +118,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 				// Each result is the gain/BW reading minus the baseline, so a correct setting
 				// should give a value near zero.
 				curTestNum = 0;
-				if (!allDone && !this.AbortRequested)
+				if (!repeatTest && !this.AbortRequested)
 				{
 					do
 					{
@@ -129,13 +129,13 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						value = (gainBwTest (126) - tuneVolt);
 						if (!compareDatumToLimits(curTestNum, value, operationString))
 						{ testOutcome = PrimaryOutcome.Fail; }
-						checkFlagsAndPause(curTestNum, value, operationString, out paused, out allDone, out exitAppSelection);
+						checkFlagsAndPause(curTestNum, value, operationString, out paused, out repeatTest, out exitAppSelection);
 					}   while (paused);
 					addTestResult(curTestNum, value, operationString);
 				}       // end of 1 limit test
 				base.IncrementProgress();
 				curTestNum = 1;
-				if (!allDone && !this.AbortRequested)
+				if (!repeatTest && !this.AbortRequested)
 				{
 					do 
 					{
@@ -143,13 +143,13 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						value = (gainBwTest (125) - tuneVolt);
 						if (!compareDatumToLimits(curTestNum, value, operationString))
 						{ testOutcome = PrimaryOutcome.Fail; }
-						checkFlagsAndPause(curTestNum, value, operationString, out paused, out allDone, out exitAppSelection);
+						checkFlagsAndPause(curTestNum, value, operationString, out paused, out repeatTest, out exitAppSelection);
 					}   while (paused);
 					addTestResult(curTestNum, value, operationString);
 				}       // end of 2 limit testing
 				base.IncrementProgress();
 				curTestNum = 2;
-				if (!allDone && !this.AbortRequested)
+				if (!repeatTest && !this.AbortRequested)
 				{
 					do 
 					{
@@ -157,13 +157,13 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						value = (gainBwTest (123) - tuneVolt);
 						if (!compareDatumToLimits(curTestNum, value, operationString))
 						{ testOutcome = PrimaryOutcome.Fail; }
-						checkFlagsAndPause(curTestNum, value, operationString, out paused, out allDone, out exitAppSelection);
+						checkFlagsAndPause(curTestNum, value, operationString, out paused, out repeatTest, out exitAppSelection);
 					}   while (paused);
 					addTestResult(curTestNum, value, operationString);
 				}       // end of 3 limit testing
 				base.IncrementProgress();
 				curTestNum = 3;
-				if (!allDone && !this.AbortRequested)
+				if (!repeatTest && !this.AbortRequested)
 				{
 					do 
 					{
@@ -171,7 +171,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						value = (gainBwTest (119) - tuneVolt);
 						if (!compareDatumToLimits(curTestNum, value, operationString))
 						{ testOutcome = PrimaryOutcome.Fail; }
-						checkFlagsAndPause(curTestNum, value, operationString, out paused, out allDone, out exitAppSelection);
+						checkFlagsAndPause(curTestNum, value, operationString, out paused, out repeatTest, out exitAppSelection);
 					}   while (paused);
 					addTestResult(curTestNum, value, operationString);
 				}       // end of 4 limit testing
@@ -181,7 +181,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 				if ((!Dut.IsSingleLoop) || (!Dut.IsuWave))
 				{
 					curTestNum = 4;
-					if (!allDone && !this.AbortRequested)
+					if (!repeatTest && !this.AbortRequested)
 					{
 						do 
 						{
@@ -189,7 +189,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 							value = (gainBwTest (111) - tuneVolt);
 							if (!compareDatumToLimits(curTestNum, value, operationString))
 							{ testOutcome = PrimaryOutcome.Fail; }
-							checkFlagsAndPause(curTestNum, value, operationString, out paused, out allDone, out exitAppSelection);
+							checkFlagsAndPause(curTestNum, value, operationString, out paused, out repeatTest, out exitAppSelection);
 						}   while (paused);
 						addTestResult(curTestNum, value, operationString);
 					}       // end of 5 limit testing
@@ -199,7 +199,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 				// curTestNum stays fixed at 5 and 6 even when Gain 5 is skipped, so the limit
 				// indexes do not shift.
 				curTestNum = 5;
-				if (!allDone && !this.AbortRequested)
+				if (!repeatTest && !this.AbortRequested)
 				{
 					do 
 					{
@@ -207,13 +207,13 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						value = (gainBwTest (187) - tuneVolt);
 						if (!compareDatumToLimits(curTestNum, value, operationString))
 						{ testOutcome = PrimaryOutcome.Fail; }
-						checkFlagsAndPause(curTestNum, value, operationString, out paused, out allDone, out exitAppSelection);
+						checkFlagsAndPause(curTestNum, value, operationString, out paused, out repeatTest, out exitAppSelection);
 					}   while (paused);
 					addTestResult(curTestNum, value, operationString);
 				}       // end of 6 limit testing
 				base.IncrementProgress();
 				curTestNum = 6;
-				if (!allDone && !this.AbortRequested)
+				if (!repeatTest && !this.AbortRequested)
 				{
 					do 
 					{
@@ -221,7 +221,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						value = (gainBwTest (155) - tuneVolt);
 						if (!compareDatumToLimits(curTestNum, value, operationString))
 						{ testOutcome = PrimaryOutcome.Fail; }
-						checkFlagsAndPause(curTestNum, value, operationString, out paused, out allDone, out exitAppSelection);
+						checkFlagsAndPause(curTestNum, value, operationString, out paused, out repeatTest, out exitAppSelection);
 					}   while (paused);
 					addTestResult(curTestNum, value, operationString);
 				}       // end of 7 limit testing
@@ -237,10 +237,10 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 
 				//useful logging routine that writes a statement of Pass, Fail, Marginal or Aborted to the log file.
 				MxgCalUtils.writeLogfileFooter(this, testOutcome);
-			} while (allDone);
+			} while (repeatTest);
 
 			//recover the default setNf if necessary
-			SelfTestUtils.setRefNf(refNf_avg);
+			SelfTestUtils.setRefNf(refNfSave);
 
 			SelfTestUtils.recallLatches(latchList, latchValues);
 			return testOutcome;

@@ -50,7 +50,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 		public override Agilent.TMFramework.ComponentModel.PrimaryOutcome UserRun(System.Object[] passParameters)
 		{
 			initSelfTestUtils();
-			bool redoMeas = false, redoMeasSet = false, verboseReport = false;
+			bool redoMeas = false, abortFlag = false, repeatCondition = false;
 				
 			// The latches are saved once, before the repeat loop, and recalled only after it ends,
 			// so a repeated pass never overwrites the saved originals.
@@ -93,10 +93,10 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						if (!compareDatumToLimits(index, levelResult, strDesc))
 							testResult = PrimaryOutcome.Fail;
 						
-						// checkFlagsAndPause sets verboseReport to repeat this same reading, and
+						// checkFlagsAndPause sets repeatCondition to repeat this same reading, and
 						// redoMeas to skip the rest and run the whole pass again.
-						checkFlagsAndPause(index, levelResult, strDesc, out verboseReport, out redoMeas, out redoMeasSet);
-					} while (verboseReport);
+						checkFlagsAndPause(index, levelResult, strDesc, out repeatCondition, out redoMeas, out abortFlag);
+					} while (repeatCondition);
 
 					// Only the last reading from the inner loop is recorded, but a failing reading
 					// earlier in the loop has already set the outcome to Fail.
@@ -119,8 +119,8 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						if (!compareDatumToLimits(index, levelResult, strDesc))
 							testResult = PrimaryOutcome.Fail;
 						
-						checkFlagsAndPause(index, levelResult, strDesc, out verboseReport, out redoMeas, out redoMeasSet);
-					} while (verboseReport);
+						checkFlagsAndPause(index, levelResult, strDesc, out repeatCondition, out redoMeas, out abortFlag);
+					} while (repeatCondition);
 
 					addTestResult(index, levelResult, strDesc);
 				} // if not redoMeas and not AbortRequested
@@ -141,8 +141,8 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						if (!compareDatumToLimits(index, levelResult, strDesc))
 							testResult = PrimaryOutcome.Fail;
 						
-						checkFlagsAndPause(index, levelResult, strDesc, out verboseReport, out redoMeas, out redoMeasSet);
-					} while (verboseReport);
+						checkFlagsAndPause(index, levelResult, strDesc, out repeatCondition, out redoMeas, out abortFlag);
+					} while (repeatCondition);
 
 					addTestResult(index, levelResult, strDesc);
 				} // if not redoMeas and not AbortRequested
@@ -163,8 +163,8 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						if (!compareDatumToLimits(index, levelResult, strDesc))
 							testResult = PrimaryOutcome.Fail;
 						
-						checkFlagsAndPause(index, levelResult, strDesc, out verboseReport, out redoMeas, out redoMeasSet);
-					} while (verboseReport);
+						checkFlagsAndPause(index, levelResult, strDesc, out repeatCondition, out redoMeas, out abortFlag);
+					} while (repeatCondition);
 
 					addTestResult(index, levelResult, strDesc);
 				} // if not redoMeas and not AbortRequested
@@ -185,8 +185,8 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						if (!compareDatumToLimits(index, levelResult, strDesc))
 							testResult = PrimaryOutcome.Fail;
 						
-						checkFlagsAndPause(index, levelResult, strDesc, out verboseReport, out redoMeas, out redoMeasSet);
-					} while (verboseReport);
+						checkFlagsAndPause(index, levelResult, strDesc, out repeatCondition, out redoMeas, out abortFlag);
+					} while (repeatCondition);
 
 					addTestResult(index, levelResult, strDesc);
 				} // if not redoMeas and not AbortRequested
@@ -244,7 +244,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 		public override Agilent.TMFramework.ComponentModel.PrimaryOutcome UserRun(System.Object[] passParameters)
 		{
 			initSelfTestUtils();
-			bool redoMeas = false, redoMeasSet = false, verboseReport = false;
+			bool redoMeas = false, abortFlag = false, repeatCondition = false;
 				
 			SelfTestUtils.saveLatches(latchList, latchValues);
 
@@ -353,8 +353,8 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 							if (!compareDatumToLimits(index, levelResult, testList[index]))
 								testResult = PrimaryOutcome.Fail;
 						
-							checkFlagsAndPause(index, levelResult, testList[index], out verboseReport, out redoMeas, out redoMeasSet);
-						} while (verboseReport);
+							checkFlagsAndPause(index, levelResult, testList[index], out repeatCondition, out redoMeas, out abortFlag);
+						} while (repeatCondition);
 
 						addTestResult(index, levelResult, testList[index]);
 					} // if not redoMeas and not AbortRequested
@@ -432,7 +432,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 		public override Agilent.TMFramework.ComponentModel.PrimaryOutcome UserRun(object[] passParameters)
 		{
 			initSelfTestUtils();
-			bool redoMeas = false, redoMeasSet = false, verboseReport = false;
+			bool redoMeas = false, abortFlag = false, repeatCondition = false;
 			string strDesc;
 			double levelResult = 0.0;
 				
@@ -473,8 +473,8 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						if (!compareDatumToLimits(index, levelResult, strDesc))
 							testResult = PrimaryOutcome.Fail;
                         
-						checkFlagsAndPause(index, levelResult, strDesc, out verboseReport, out redoMeas, out redoMeasSet);
-					} while (verboseReport);
+						checkFlagsAndPause(index, levelResult, strDesc, out repeatCondition, out redoMeas, out abortFlag);
+					} while (repeatCondition);
 
 					addTestResult(index, levelResult, strDesc);
 				} // if not redoMeas and not AbortRequested
@@ -500,8 +500,8 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						if (!compareDatumToLimits(index, levelResult, strDesc))
 							testResult = PrimaryOutcome.Fail;
                         
-						checkFlagsAndPause(index, levelResult, strDesc, out verboseReport, out redoMeas, out redoMeasSet);
-					} while (verboseReport);
+						checkFlagsAndPause(index, levelResult, strDesc, out repeatCondition, out redoMeas, out abortFlag);
+					} while (repeatCondition);
 
 					addTestResult(index, levelResult, strDesc);
 				} // if not redoMeas and not AbortRequested
@@ -606,7 +606,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 		public override Agilent.TMFramework.ComponentModel.PrimaryOutcome UserRun(System.Object[] passParameters)
 		{
 			initSelfTestUtils();
-			bool redoMeas = false, redoMeasSet = false, verboseReport = false;
+			bool redoMeas = false, abortFlag = false, repeatCondition = false;
 			int savedIntEnable;
 				
 			SelfTestUtils.saveLatches(latchList, latchValues);
@@ -657,8 +657,8 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						if (!compareDatumToLimits(index, levelResult, strDesc))
 							testResult = PrimaryOutcome.Fail;
                         
-						checkFlagsAndPause(index, levelResult, strDesc, out verboseReport, out redoMeas, out redoMeasSet);
-					} while (verboseReport);
+						checkFlagsAndPause(index, levelResult, strDesc, out repeatCondition, out redoMeas, out abortFlag);
+					} while (repeatCondition);
 
 					addTestResult(index, levelResult, strDesc);
 				} // if not redoMeas and not AbortRequested
@@ -677,8 +677,8 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 						if (!compareDatumToLimits(index, levelResult, strDesc))
 							testResult = PrimaryOutcome.Fail;
                         
-						checkFlagsAndPause(index, levelResult, strDesc, out verboseReport, out redoMeas, out redoMeasSet);
-					} while (verboseReport);
+						checkFlagsAndPause(index, levelResult, strDesc, out repeatCondition, out redoMeas, out abortFlag);
+					} while (repeatCondition);
 
 					addTestResult(index, levelResult, strDesc);
 				} // if not redoMeas and not AbortRequested
