@@ -132,13 +132,13 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
             Double temp = 0.0;
             // The control latch value is saved so that the control bit can be toggled without
             // touching its other bits, and so the latch can be restored afterwards.
-            Int32 temp2 = (Int32)Dut.ReadLatch("BB: ARB_HG2_ALIGN_CONTROL");
+            Int32 initArbAlignControlValue = (Int32)Dut.ReadLatch("BB: ARB_HG2_ALIGN_CONTROL");
             for (int i = 0; i < numSamples; i++)
             {
                 // Setting then clearing bit 4 (0x0010) pulses the counter control; 0xFFEF also
                 // clears bits above 15. The 10 ms wait comes before the counter is read.
-                Dut.WriteLatch("BB: ARB_HG2_ALIGN_CONTROL", temp2 | 0x0010);
-                Dut.WriteLatch("BB: ARB_HG2_ALIGN_CONTROL", temp2 & 0xFFEF);
+                Dut.WriteLatch("BB: ARB_HG2_ALIGN_CONTROL", initArbAlignControlValue | 0x0010);
+                Dut.WriteLatch("BB: ARB_HG2_ALIGN_CONTROL", initArbAlignControlValue & 0xFFEF);
                 MiscUtils.sleep(10);
                 Double read = Dut.ReadLatch(counterName);
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.DebugDrivers,
@@ -146,7 +146,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
                 temp += read;
             }
             // Restores the value the control latch had on entry once all samples are taken.
-            Dut.WriteLatch("BB: ARB_HG2_ALIGN_CONTROL", temp2);
+            Dut.WriteLatch("BB: ARB_HG2_ALIGN_CONTROL", initArbAlignControlValue);
             return temp / numSamples;
         }
     }

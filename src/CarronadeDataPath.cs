@@ -107,9 +107,9 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
         {
             Double arbRate;
             String test4mCmd, cmpRespStr;
-            Int32 vspacePos;
+            Int32 commaPos;
             String errorInt;
-            Int32 checkedNum;
+            Int32 numFailures;
             String errorBits;
             UInt32 badBits;
             Int32 numRuns = 1000;
@@ -160,16 +160,16 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
             cmpRespStr = Dut.ReadDevice();
             // The reply is expected as "failures,bitmask"; with no comma IndexOf returns -1 and
             // Substring throws, and non-numeric fields make the Convert calls throw.
-            vspacePos = cmpRespStr.IndexOf(',');
-            errorInt = cmpRespStr.Substring(0, vspacePos);
-            checkedNum = Convert.ToInt32(errorInt);
-            errorBits = cmpRespStr.Substring(vspacePos + 1);
+            commaPos = cmpRespStr.IndexOf(',');
+            errorInt = cmpRespStr.Substring(0, commaPos);
+            numFailures = Convert.ToInt32(errorInt);
+            errorBits = cmpRespStr.Substring(commaPos + 1);
             badBits = Convert.ToUInt32(errorBits);
-            test4mCmd = string.Format("Executed data path test {0}:  {1} failures / {2} runs", pathDesc, checkedNum, numRuns);
+            test4mCmd = string.Format("Executed data path test {0}:  {1} failures / {2} runs", pathDesc, numFailures, numRuns);
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.DebugModule, test4mCmd);
 
             //generate summary results
-            if (checkedNum != 0)
+            if (numFailures != 0)
             {
                 //1.  print out the bad bits found
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.DebugModule,

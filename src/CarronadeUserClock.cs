@@ -76,7 +76,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
                 bool sineWavePresent =initBox();
                 //Prepare for user clock test
 
-                double[] testPhases = new double[] {
+                double[] testFrequencies = new double[] {
                                                                      100000, 
                                                                      1.999e6,
 																	 1e7, 2.3999e7, 3.4999e7, 1.38999e8, 1.70999e8,
@@ -84,8 +84,8 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 																 };
                 // One progress step per test point, taken even when a point is skipped after a
                 // retry or abort request.
-                SetProgressBarTotalSteps(testPhases.Length);
-                for (int testPointIndex = 0; testPointIndex < testPhases.Length; testPointIndex++)
+                SetProgressBarTotalSteps(testFrequencies.Length);
+                for (int testPointIndex = 0; testPointIndex < testFrequencies.Length; testPointIndex++)
                 {
 
                         // Once a retry or abort is flagged, the remaining points are skipped and
@@ -96,10 +96,10 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
                             do
                             {
 
-                                itemString = string.Format("User Clock at {0:g} MHz", testPhases[testPointIndex] / 1000000);
+                                itemString = string.Format("User Clock at {0:g} MHz", testFrequencies[testPointIndex] / 1000000);
                                 // Returned in MHz, so limits for these indices are in MHz. For
                                 // example, 1.999e6 Hz gives about 1.999.
-                                outcomeData = testUserClock(testPhases[testPointIndex]);
+                                outcomeData = testUserClock(testFrequencies[testPointIndex]);
 
                                 if (!compareDatumToLimits(testPointIndex, outcomeData, itemString))
                                     outcome = PrimaryOutcome.Failed;
@@ -192,7 +192,7 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
             // Each BitM variable holds a single status bit, 0 or 1, taken from the latches below.
             int aclrBitM;
             int softwareResetBitM;
-            int hardwareRestBitM;
+            int hardwareResetBitM;
             int resetCompleteBitM;
             int completeStatusBitM;
             double timeWaited = 0;
@@ -214,13 +214,13 @@ namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
             do
             {
                 softwareResetBitM = ((int)Dut.ReadLatch("BB: ARB_READ_BACK_STATUS") & 0x001);
-                hardwareRestBitM = ((int)Dut.ReadLatch("BB: ARB_READ_BACK_STATUS") >> 2 & 0x0001);
+                hardwareResetBitM = ((int)Dut.ReadLatch("BB: ARB_READ_BACK_STATUS") >> 2 & 0x0001);
                 resetCompleteBitM = ((int)Dut.ReadLatch("BB: ARB_READ_BACK_STATUS") >> 4 & 0x0001);
                 completeStatusBitM = ((int)Dut.ReadLatch("BB: ARB_COMPLETE_STATUS") & 0x0001);
 
                 // Reset is done when both reset bits are 0, reset-complete is 1 and complete
                 // status is 0.
-                if ((softwareResetBitM == 0) && (hardwareRestBitM == 0) && (resetCompleteBitM == 1) && (completeStatusBitM == 0))
+                if ((softwareResetBitM == 0) && (hardwareResetBitM == 0) && (resetCompleteBitM == 1) && (completeStatusBitM == 0))
                     resetComplete = true;
                 else
                 {

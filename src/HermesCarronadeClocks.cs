@@ -16,7 +16,7 @@ using Agilent.Apa.MfgTools.MfgUtils;
 namespace Agilent.CalTest.Modules.MxgSelfTest.Measurements
 {
     /// <summary>
-    /// Summary description for CarronadeClocks.
+    /// Summary description for HermesCarronadeClocks.
     /// </summary>
     [System.ComponentModel.DesignerCategory("Code")]
     [CalTestAlgorithmAttribute(1511, "RT - BB Clocks Test", OperationTypeEnum.Characterization, OperationRecoverTypeEnum.None)]
