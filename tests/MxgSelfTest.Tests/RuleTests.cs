@@ -232,7 +232,7 @@ namespace MxgSelfTest.Tests
         [Fact]
         public void UserClockWritesCfmLatchesMakesTheWaveformAndMeasuresUnlockedPoints()
         {
-            Station station = new Station(JobTests.UserClockStation("-1", "0"));
+            Station station = new Station(SelfTestRunTests.UserClockStation("-1", "0"));
             String output = Output(() => Run<CarronadeUserClock>(station));
             List<String> writes = station.Instrument.Writes;
             Assert.Equal(new[] { "FELD55_CTC = 1", "FELD58_CLOCK = 1", "FELD53_MTC = 16777213", "FELD54_FTC = 5",

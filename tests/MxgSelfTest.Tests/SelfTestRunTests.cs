@@ -12,7 +12,7 @@ using static MxgSelfTest.Tests.Host;
 namespace MxgSelfTest.Tests
 {
     /// <summary>One test a self-test, each run as the host runs it on a station.</summary>
-    public class JobTests
+    public class SelfTestRunTests
     {
         private const String RefNf = "scpi :DIAG:REF:NF = 40.5";
 
